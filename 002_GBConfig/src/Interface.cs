@@ -359,8 +359,8 @@ namespace GBConfig
 			this.addMsg("Scanning for currently installed games, please wait...", normall);
 			Thread.Sleep(400);
 
-			this.installedGames = GBConfig.Games.SelectGame.getGameObjects();
-			this.installedBaseGames = GBConfig.Games.SelectGame.getBaseGameObjects();
+			this.installedGames = Games.SelectGame.getGameObjects();
+			this.installedBaseGames = Games.SelectGame.getBaseGameObjects();
 			// gameSelect.Items is changed here from the pool thread, not through Invoke.
 			for (int i = 0; i < this.installedBaseGames.Length; i++)
 			{
@@ -542,8 +542,8 @@ namespace GBConfig
 		/// <summary>
 		/// main method to initiate scan for base game
 		/// </summary>
-		/// <param name="baseGame">baseGame must be a GBConfig.Games.Game object</param>
-		private void scanForMapsController(GBConfig.Games.Game baseGame)
+		/// <param name="baseGame">baseGame must be a Games.Game object</param>
+		private void scanForMapsController(Games.Game baseGame)
 		{
 			this.isScanning = true;
 			// This runs on a pool thread but sets control properties directly, without Invoke.
@@ -552,7 +552,7 @@ namespace GBConfig
 			this.gameSelect.Enabled = false;
 
 			// Single games within a base game eg. Q3 for base Quake III Arena
-			GBConfig.Games.Game[] games = baseGame.getSubGames();
+			Games.Game[] games = baseGame.getSubGames();
 			// The collection file is created before any sub game is scanned. Each sub game then
 			// appends its records to it, so a cancelled scan leaves a partial file.
 			Functions.createXml(baseGame.getMapsCollectionFileName());
@@ -696,7 +696,7 @@ namespace GBConfig
 		/// Method for static maps collection file object method
 		/// </summary>
 		/// <param name="baseGame">base game object</param>
-		private void readGameRecordFile(GBConfig.Games.Game baseGame)
+		private void readGameRecordFile(Games.Game baseGame)
 		{
 			this.addMsg("Reading " + baseGame.getMapsCollectionFileName() + ", Please wait...", normall);
 			Thread.Sleep(400);

@@ -253,6 +253,33 @@ namespace GBConfig
 			mdExeName = paramaters[0];
 			mdExePath = paramaters[2];
 		}
+
+		public override void enableGame(Games.Game g)
+		{
+			// Getting data and pointing it to the launcher
+			r = new Regex(g.getGamespyKey(true) + mainRegexPattern, RegexOptions.IgnoreCase);
+			m = r.Match(cfgCmdContents);
+			string temp = m.Value;
+			r = new Regex("exepath=[\\S ]+", RegexOptions.IgnoreCase);
+			temp = r.Replace(temp, "exepath=" + mdExePath + "\\" + mdExeName);
+			r = new Regex(g.getGamespyKey(true) + mainRegexPattern, RegexOptions.IgnoreCase);
+			cfgCmdContents = r.Replace(cfgCmdContents, temp);
+
+			for (int i = 0; i < cfgServerContents.Length; i++)
+			{
+				if (cfgServerContents[i] != null)
+				{
+					r = new Regex(g.getGamespyKey(true) + secondaryRegexPattern, RegexOptions.IgnoreCase);
+					m = r.Match(cfgServerContents[i]);
+					temp = m.Value;
+					// disableGame leaves extra_cmdline empty, so an empty value must match too.
+					r = new Regex("extra_cmdline=[\\S ]*", RegexOptions.IgnoreCase);
+					temp = r.Replace(temp, "extra_cmdline=" + g.getMDparams());
+					r = new Regex(g.getGamespyKey(true) + secondaryRegexPattern, RegexOptions.IgnoreCase);
+					cfgServerContents[i] = r.Replace(cfgServerContents[i], temp);
+				}
+			}
+		}
 		
 		public override void disableGame(Games.Game g)
 		{
