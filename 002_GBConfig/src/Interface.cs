@@ -335,7 +335,7 @@ namespace GBConfig
 
 			// After this early return, browsers and gameSelect stay disabled because
 			// enableControls is never called.
-			if (this.installedBrowsers == null)
+			if (this.installedBrowsers.Length == 0)
 			{
 				this.addMsg("No supported browsers were detected on your system", error);
 				return;
@@ -568,10 +568,6 @@ namespace GBConfig
 					{
 						this.addMsg("Scan cancelled - maps record file(s) may be incomplete/ unusable", error);
 						Thread.Sleep(2500);
-						this.tip.SetToolTip(this.mapScan,"Scan the currently selected game for maps.\nThis will scan for new or removed maps and re-generate the user record file");
-						this.isScanning = false;
-						this.haltScan = false;
-						this.mapScan.Text = "Scan for maps";
 						break;
 					}
 					this.scanForMaps(games[j]);
@@ -582,6 +578,10 @@ namespace GBConfig
 			this.hideMsgBox();
 			this.readGameRecordFile(baseGame);
 			this.gameSelect.Enabled = true;
+			this.tip.SetToolTip(this.mapScan,"Scan the currently selected game for maps.\nThis will scan for new or removed maps and re-generate the user record file");
+			this.isScanning = false;
+			this.haltScan = false;
+			this.mapScan.Text = "Scan for maps";
 		}
 
 		/// <summary>
@@ -711,10 +711,8 @@ namespace GBConfig
 			}
 			catch (Exception e)
 			{
-				// The message uses gameSelect's current selection, which may not be the baseGame
-				// that failed. During the start-up scan no game may be selected yet.
 				this.addMsg("Problem reading " 
-					+ this.installedBaseGames[this.gameSelect.SelectedIndex].getMapsCollectionFileName() +
+					+ baseGame.getMapsCollectionFileName() +
 					", please check the error log for details", error);
 				Thread.Sleep(2500);
 				this.hideMsgBox();
@@ -830,7 +828,7 @@ namespace GBConfig
 			this.browsers.Enabled = true;
 			// Selecting index 0 raises browsersChanged, which fills the games list for the first
 			// browser. There is always at least one browser at this point, because checkBrowsers
-			// returns early on null.
+			// returns early on an empty list.
 			this.browsers.SelectedIndex = 0;
 		}
 		#endregion

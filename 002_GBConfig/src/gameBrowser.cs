@@ -449,9 +449,9 @@ namespace GBConfig
 			r = new Regex("LauncherExe=[\\S ]+", RegexOptions.IgnoreCase);
 			temp = r.Replace(temp, "LauncherExe=" + mdExeName);
 			r = new Regex("Launch=[\\S ]+", RegexOptions.IgnoreCase);
-			// The enabled Launch line adds "MOH AA" before the other arguments. The disabled line
-			// in disableGame is the same without it.
-			temp = r.Replace(temp, "Launch=%UA_LAUNCHER_EXE_PATH% MOH AA +set cl_playintro 0 %UA_LAUNCHER_EXTRA_ARGS% %UA_LAUNCHER_NETWORK_ARGS%");
+			// The enabled Launch line adds the title's words before the other arguments. The
+			// disabled line in disableGame is the same without them.
+			temp = r.Replace(temp, "Launch=%UA_LAUNCHER_EXE_PATH% " + g.getMDparams() + " +set cl_playintro 0 %UA_LAUNCHER_EXTRA_ARGS% %UA_LAUNCHER_NETWORK_ARGS%");
 
 			r = new Regex(g.getXfireKey(true) + mainRegexPattern, RegexOptions.IgnoreCase);
 			cfgContents = r.Replace(cfgContents, temp);
