@@ -39,27 +39,32 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// GBConfig's form run as its Main runs it, on its own STA thread, until the start-up
-	/// checks have finished.
+	/// A program's form (GBConfig's unless another is given) run as its Main runs it, on its own
+	/// STA thread; for GBConfig, until the start-up checks have finished.
 	/// </summary>
 	public class Running : IDisposable
 	{
-		public Interface form;
+		public Form form;
 		Thread thread;
 
-		public Running(bool waitForControls = true)
+		public Running(bool waitForControls = true, Func<Form> start = null)
 		{
-			ManualResetEvent shown = new ManualResetEvent(false);
+			ManualResetEvent loaded = new ManualResetEvent(false);
 			thread = new Thread(() =>
 			{
-				form = new Interface();
-				form.Shown += (s, e) => shown.Set();
+				form = start == null ? new Interface() : start();
+				form.Load += (s, e) => loaded.Set();
 				Application.Run(form);
 			});
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
-			shown.WaitOne();
+			loaded.WaitOne();
 			if (waitForControls) Machine.waitFor(() => find<ListBox>("browsers").Enabled);
+		}
+
+		public void waitForExit()
+		{
+			Xunit.Assert.True(thread.Join(60000), "still running");
 		}
 
 		public T find<T>(string name) where T : Control

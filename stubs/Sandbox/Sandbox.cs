@@ -1,7 +1,9 @@
-// Stand-in for a user's machine: installs of the three Medal of Honor titles (with map archives)
-// and the config files of The All-Seeing Eye, X-Fire and GameSpy Arcade, registered in the
-// registry as the games and browsers register themselves. Under Mono the registry is files:
-// HKEY_CURRENT_USER under $HOME/.mono/registry, HKEY_LOCAL_MACHINE under $MONO_REGISTRY_PATH.
+// Stand-in for a user's machine: installs of the three Medal of Honor titles (map archives, and
+// the game stand-in copied in as each title's exe), the config files of The All-Seeing Eye, X-Fire
+// and GameSpy Arcade, and a map download server's folder www/maps (served by python3 -m
+// http.server), with the titles and browsers registered as they register themselves. Under Mono
+// the registry is files: HKEY_CURRENT_USER under $HOME/.mono/registry, HKEY_LOCAL_MACHINE under
+// $MONO_REGISTRY_PATH.
 // Usage: Sandbox.exe <folder>
 using System.IO;
 using Microsoft.Win32;
@@ -35,6 +37,7 @@ namespace Stubs
 			for (int i = 0; i < titles.GetLength(0); i++)
 			{
 				string exe = titles[i, 3];
+				File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Game.exe"), exe.Replace('\\', '/'), true);
 				ase += "[" + titles[i, 0] + "]\r\nCmdLine=\"\"" + exe + "\"\"\r\nInstalled=1\r\n\r\n";
 				xfire += "[" + titles[i, 1] + "]\r\nLongName=" + titles[i, 0] + "\r\nLauncherDirKey=" + titles[i, 4]
 					+ "\r\nLauncherExe=" + exe.Substring(exe.LastIndexOf('\\') + 1)
@@ -50,6 +53,9 @@ namespace Stubs
 			writeFile(dir + "/gamespy/profiles/svcdata.cfg", svcdata);
 			writeFile(dir + "/gamespy/profiles/player/servers.cfg", servers);
 			setValue(Registry.CurrentUser, @"Software\GameSpy\GameSpy Arcade", "InstDir", dir + "/gamespy");
+			writeArchive(dir + "/www/maps/user-river.pk3", "maps/dm/river.bsp");
+			writeFile(dir + "/www/maps/MOHservermaps.xml",
+				"<?xml version=\"1.0\"?><MapDownloaderXml><map><name>river</name><filename>user-river.pk3</filename></map></MapDownloaderXml>");
 		}
 
 		static void setValue(RegistryKey root, string path, string name, string value)
