@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using MapDownloader;
 using StaticFunctions;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Tests
@@ -44,7 +46,8 @@ namespace Tests
 				{
 					udp.Client.ReceiveTimeout = 200;
 					udp.Connect(IPAddress.Loopback, 12203);
-					udp.Send(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0x02, (byte)'g', (byte)'e', (byte)'t', (byte)'s', (byte)'t', (byte)'a', (byte)'t', (byte)'u', (byte)'s' }, 14);
+					byte[] query = new Games.MOHAA().getQueryString();
+					udp.Send(query, query.Length);
 					try { IPEndPoint from = null; return udp.Receive(ref from).Length > 0; }
 					catch (SocketException) { return false; }
 				}
@@ -71,11 +74,14 @@ namespace Tests
 		static string run(params string[] paramaters)
 		{
 			string shown = null;
-			using (Running md = new Running(false, () => new DownloadProgress(paramaters)))
+			using (Running md = new Running(false, () =>
 			{
-				md.message.TextChanged += (s, e) => shown = md.message.Text;
+				DownloadProgress form = new DownloadProgress(paramaters);
+				Label status = form.Controls.OfType<Label>().Single();
+				status.TextChanged += (s, e) => shown = status.Text;
+				return form;
+			}))
 				md.waitForExit();
-			}
 			return shown;
 		}
 
