@@ -26,6 +26,8 @@ namespace Tests
 			Assert.Equal(new[] { "a", "b", "current" }, g.parseQueryResult("\\mapfiles\\dm/a dm/b\\mapname\\obj/Current\\g\\1"));
 			Assert.Equal("current", g.getCurrentMap());
 			Assert.Equal(new[] { "a", "tc1", "tc2" }, g.parseQueryResult("\\sv_maplist\\dm/a\\mapname\\dm/a\\modfiles\\tc/tc1 tc/tc2\\g\\1"));
+			Assert.Equal(new[] { "a", "b", "tc1" }, g.parseQueryResult("\\sv_maplist\\dm/a\\mapname\\dm/b\\modfiles\\tc/tc1\\g\\1"));
+			Assert.Equal(new[] { "a", "lake" }, g.parseQueryResult("\\sv_maplist\\dm/a obj/lake\\mapname\\obj/Lake\\g\\1"));
 		}
 
 		[Fact]
@@ -37,6 +39,8 @@ namespace Tests
 			Assert.False(g.hasCurrentMap());
 			Assert.Empty(g.getRequiredMaps(new[] { new[] { "river" }, new[] { "town" }, new[] { "beach" } }, serverMaps));
 			Assert.True(g.hasCurrentMap());
+			g.getRequiredMaps(new[] { new[] { "town" } }, g.parseQueryResult("\\sv_maplist\\dm/town dm/river\\mapname\\dm/river\\g\\1"));
+			Assert.False(g.hasCurrentMap());
 		}
 
 		[Fact]
@@ -53,6 +57,7 @@ namespace Tests
 		public void theDownloadServerIsTheStatussMapserverElseTheDefault()
 		{
 			Assert.Equal("http://maps.example/moh_(new)", new MOHAA().getDownloadServer("\\mapname\\dm/a\\mapserver\\http://maps.example/moh_(new)\\g\\1"));
+			Assert.Equal("http://maps10.example/moh", new MOHAA().getDownloadServer("\\mapserver\\http://maps10.example/moh\\g\\1"));
 			Assert.Equal("http://levels.example", new MOHAA().getDownloadServer("\\mapname\\dm/a\\g\\1"));
 		}
 

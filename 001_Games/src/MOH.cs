@@ -98,7 +98,7 @@ namespace Games
             currentMap = queryResult.Substring(queryResult.IndexOf("mapname\\") + 8);
             currentMap = currentMap.Substring(0, currentMap.IndexOf("\\"));
             //Bug fix, sometimes gamespy doesn't list the current levels gametype.
-            if (mapList.IndexOf(currentMap) <= 0)
+            if (mapList.IndexOf(currentMap.ToLower()) <= 0)
                 mapList += " "+currentMap;
             // Keeps the text after the first slash and lowercases it. "obj/obj_team2" becomes
             // "obj_team2". With no slash, the whole string is kept.
@@ -109,7 +109,7 @@ namespace Games
             {
                 test = queryResult.Substring(queryResult.IndexOf("modfiles\\") + 9);
                 test = test.Substring(0, test.IndexOf("\\") + 1);
-                mapList += test.ToLower();
+                mapList += " " + test.ToLower();
                 
             }
             
@@ -131,6 +131,7 @@ namespace Games
         {
             // A working copy, so entries can be removed while serverMaps is still being iterated.
             ArrayList requiredMaps = new ArrayList(serverMaps);
+            this.currentMapInstalled = false;
             
             for (int i=0;i<serverMaps.Length;i++)
             {
@@ -169,7 +170,7 @@ namespace Games
             // In the regex, the doubled backslash matches the single backslash between the key
             // name and its value. The match ends at the first character outside the class, such as
             // the next backslash.
-            string regHack = "mapserver\\\\http://[(a-zA-Z+1-9+_+/+.)]+";
+            string regHack = "mapserver\\\\http://[(a-zA-Z+0-9+_+/+.)]+";
             Regex dl = new Regex(regHack, RegexOptions.IgnoreCase);
             Match m = dl.Match(queryResult);
 

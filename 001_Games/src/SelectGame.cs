@@ -16,11 +16,11 @@ namespace Games
 
         /// <summary>
         /// Returns a new instance, chosen by the first "MOH" followed by "AA", "SH" or "BT".
-        /// Returns null otherwise. "MOH" must not be the last parameter.
+        /// Returns null otherwise, also when "MOH" is the last parameter.
         /// </summary>
         public static Game selectGame(string[] paramaters)
         {
-            for (int i = 0; i < paramaters.Length; i++)
+            for (int i = 0; i < paramaters.Length - 1; i++)
             {
                 
                 switch(paramaters[i])
