@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -24,9 +25,13 @@ namespace Tests
 		static void scan(Running gb)
 		{
 			Button button = gb.find<Button>("mapScan");
-			// The scan waits on its first message while this holds the form's thread.
-			gb.ui(() => { button.PerformClick(); Machine.waitFor(() => button.Text == "Halt scan"); });
-			Machine.waitFor(() => button.Text == "Scan for maps");
+			// "Halt scan", then "Scan for maps": each counts only when set on the form's thread.
+			int shown = 0;
+			EventHandler count = (s, e) => shown += button.InvokeRequired ? 0 : 1;
+			button.TextChanged += count;
+			gb.ui(() => button.PerformClick());
+			Machine.waitFor(() => shown == 2);
+			button.TextChanged -= count;
 		}
 
 		[Fact]
@@ -64,7 +69,8 @@ namespace Tests
 			{
 				choose(gb);
 				Button button = gb.find<Button>("mapScan");
-				gb.ui(() => { button.PerformClick(); Machine.waitFor(() => button.Text == "Halt scan"); button.PerformClick(); });
+				button.TextChanged += (s, e) => { if (button.Text == "Halt scan") button.PerformClick(); };
+				gb.ui(() => button.PerformClick());
 				Machine.waitFor(() => gb.message.Text.StartsWith("Scan cancelled"));
 				Machine.waitFor(() => button.Text == "Scan for maps");
 				Assert.DoesNotContain("desert", File.ReadAllText("Map Records/MOHusermaps.xml"));

@@ -361,10 +361,9 @@ namespace GBConfig
 
 			this.installedGames = Games.SelectGame.getGameObjects();
 			this.installedBaseGames = Games.SelectGame.getBaseGameObjects();
-			// gameSelect.Items is changed here from the pool thread, not through Invoke.
 			for (int i = 0; i < this.installedBaseGames.Length; i++)
 			{
-				this.gameSelect.Items.Add(this.installedBaseGames[i].getGameName());
+				this.Invoke(new AddGameCallback(this.addGame), new Object[] {this.installedBaseGames[i].getGameName()});
 				if (!File.Exists(this.installedBaseGames[i].getMapsCollectionFileName()))
 				{
 					//File not found - scan for maps
@@ -459,6 +458,7 @@ namespace GBConfig
 
 				// write full path in inc. exe name to regkey
 				regkey.SetValue(regKey,Application.StartupPath);
+				regkey.Close();
 				return true;
 			}	
 			catch(Exception ex)
@@ -546,10 +546,13 @@ namespace GBConfig
 		private void scanForMapsController(Games.Game baseGame)
 		{
 			this.isScanning = true;
-			// This runs on a pool thread but sets control properties directly, without Invoke.
-			this.mapScan.Text = "Halt scan";
-			this.tip.SetToolTip(this.mapScan,"Click to end the scan\nScan may not exit immedietly, you may may to wait a few seconds...");
-			this.gameSelect.Enabled = false;
+			// This runs on a pool thread, so the controls are changed on the UI thread.
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.mapScan.Text = "Halt scan";
+				this.tip.SetToolTip(this.mapScan,"Click to end the scan\nScan may not exit immedietly, you may may to wait a few seconds...");
+				this.gameSelect.Enabled = false;
+			}));
 
 			// Single games within a base game eg. Q3 for base Quake III Arena
 			Games.Game[] games = baseGame.getSubGames();
@@ -577,11 +580,14 @@ namespace GBConfig
 			//finished
 			this.hideMsgBox();
 			this.readGameRecordFile(baseGame);
-			this.gameSelect.Enabled = true;
-			this.tip.SetToolTip(this.mapScan,"Scan the currently selected game for maps.\nThis will scan for new or removed maps and re-generate the user record file");
-			this.isScanning = false;
-			this.haltScan = false;
-			this.mapScan.Text = "Scan for maps";
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.gameSelect.Enabled = true;
+				this.tip.SetToolTip(this.mapScan,"Scan the currently selected game for maps.\nThis will scan for new or removed maps and re-generate the user record file");
+				this.isScanning = false;
+				this.haltScan = false;
+				this.mapScan.Text = "Scan for maps";
+			}));
 		}
 
 		/// <summary>
@@ -602,11 +608,9 @@ namespace GBConfig
 			ZipEntry entry = null;
 			string mapFilename = null;
 			string mapName = null;
-			// The pattern is "\." followed by the extension, with no end anchor. A name that only
-			// contains ".ext" partway through also matches, and if the lowercased name doesn't
-			// contain "." plus the extension exactly as given, nameLength goes negative and
-			// Substring throws. The catch below logs that and moves on to the next archive.
-			Regex testMatch = new Regex("\\." + g.getMapExtension(), 
+			// The pattern is "\." followed by the extension at the end of the name, so a folder or
+			// a file that only contains ".ext" partway through is not taken for a map.
+			Regex testMatch = new Regex("\\." + g.getMapExtension() + "$", 
 				RegexOptions.IgnoreCase);
 
 			// note -  we don't use a MapCollection object
@@ -820,6 +824,11 @@ namespace GBConfig
 		private void addBrowser(object item)
 		{
 			this.browsers.Items.Add(item);
+		}
+
+		private void addGame(object item)
+		{
+			this.gameSelect.Items.Add(item);
 		}
 
 		private void enableControls()
