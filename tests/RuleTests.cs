@@ -102,6 +102,8 @@ namespace Tests
 			Assert.True(Functions.appendMapRecords(records, new[] { new[] { "town", "a.pk3" } }));
 			Assert.True(Functions.appendMapRecords(records, new[] { new[] { "river", "b.pk3" }, new[] { "beach", "b.pk3" } }));
 			Assert.Equal(new[] { new[] { "town", "a.pk3" }, new[] { "river", "b.pk3" }, new[] { "beach", "b.pk3" } }, Functions.readMapRecords(records));
+			Assert.False(Functions.appendMapRecords(records, new[] { new[] { "lake", "c.pk3", "extra" } }));
+			Assert.Equal(3, Functions.readMapRecords(records).Length);
 
 			File.WriteAllText("Map Records/MOHusermaps.xml", "<MapDownloaderXml><map>");
 			Assert.False(Functions.appendMapRecords(records, new[] { new[] { "town", "a.pk3" } }));

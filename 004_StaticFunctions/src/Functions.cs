@@ -95,14 +95,15 @@ namespace StaticFunctions
 			//be located.
 			String[][] oldValues = readXml(fileName, mainElementName);
 
-			// The writer below truncates the file when it opens it, so the old records must be
-			// read first. If they can't be read, the file is left as it is.
+			// The old records are read first, because all the records are written to a temporary
+			// file that then replaces this one: a failure on the way leaves the file as it is. If
+			// they can't be read, the file is left as it is too.
 			if (oldValues==null) return false;
 
 			XmlTextWriter writer = null;
 			try
 			{
-                writer = new XmlTextWriter(fileName, null);
+                writer = new XmlTextWriter(fileName + ".tmp", null);
                 writer.WriteStartDocument();
 
                 writer.WriteStartElement("MapDownloaderXml");
@@ -114,6 +115,8 @@ namespace StaticFunctions
 				
 				writer.WriteEndElement();
 				writer.WriteEndDocument();
+				writer.Close();
+				File.Replace(Path.GetFullPath(fileName + ".tmp"), Path.GetFullPath(fileName), null);
 			}
 			catch (Exception e)
 			{
