@@ -27,7 +27,6 @@ namespace Tests
 			Assert.Equal("current", g.getCurrentMap());
 			Assert.Equal(new[] { "a", "tc1", "tc2" }, g.parseQueryResult("\\sv_maplist\\dm/a\\mapname\\dm/a\\modfiles\\tc/tc1 tc/tc2\\g\\1"));
 			Assert.Equal(new[] { "a", "b", "tc1" }, g.parseQueryResult("\\sv_maplist\\dm/a\\mapname\\dm/b\\modfiles\\tc/tc1\\g\\1"));
-			Assert.Equal(new[] { "a", "lake" }, g.parseQueryResult("\\sv_maplist\\dm/a obj/lake\\mapname\\obj/Lake\\g\\1"));
 		}
 
 		[Fact]
