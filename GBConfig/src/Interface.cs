@@ -33,7 +33,7 @@ namespace GBConfig
 		/// The full registry path with the value name is passed to Browser, while regPath and
 		/// regKey are used for direct registry reads and writes.
 		/// </summary>
-		const string fullRegPath = "HKEY_CURRENT_USER" + @"\" + @"Software" + @"\" + @"MapDownloader"  + @"\" +  @"path";
+		const string fullRegPath = @"HKEY_CURRENT_USER\Software\MapDownloader\path";
 		const string regKey = "path";
 		string basePath;
 			
@@ -396,7 +396,7 @@ namespace GBConfig
 			string path;
 		
 			// read registry
-			path = (string)Functions.readRegKey(regKey, regPath, "user");
+			path = Functions.readRegKey(regKey, regPath, "user");
 		
 			//no entry - create
 			if (path == null)

@@ -219,7 +219,7 @@ namespace GBConfig
 	/// <summary>
 	/// Makes changes to the "GameSpy" browser configuration files
 	/// </summary>
-	public partial class GamespyArcade : Browser
+	public class GamespyArcade : Browser
 	{
 		private const string regPath = @"Software\GameSpy\GameSpy Arcade";
 		private const string regKey = "InstDir";

@@ -53,10 +53,9 @@ namespace Games
             // 18 bytes in all. After the writes below the result is FF FF FF FF 02, then "
             // getstatus ", then 0A 00. Only the first five and the last two bytes are replaced.
             byte[] queryMessage = encoding.GetBytes("xxxxx getstatus xx");
-            byte hex_FF = 0xFF;
             for (int count = 0; count < 4; count++)
             {
-                queryMessage[count] = hex_FF;
+                queryMessage[count] = 0xFF;
             }
 
             queryMessage[4] = 0x02;

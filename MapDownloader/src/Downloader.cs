@@ -92,7 +92,7 @@ namespace MapDownloader
 						// Index 1 of a map record holds the file it comes from, so only the maps
 						// carried by the file just downloaded are appended.
 						if( ((string)files[i]).Equals(((string[])resultingMaps[j])[1]) )
-							downloadedMapRecords.Add((string[])resultingMaps[j]);
+							downloadedMapRecords.Add(resultingMaps[j]);
 					}
 
 					if( !Functions.appendMapRecords(g.getMapsCollectionFileName(), (string[][])downloadedMapRecords.ToArray(typeof(string[]))) )

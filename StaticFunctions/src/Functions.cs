@@ -32,7 +32,7 @@ namespace StaticFunctions
 					if (reader.NodeType==XmlNodeType.EndElement && reader.Name.Equals(keyElementName))
 					{
 						//Add the whole attributes record, then begin a new attributes record
-			 			records.Add((String[])attributes.ToArray(typeof(string)));
+			 			records.Add(attributes.ToArray(typeof(string)));
 						attributes = new ArrayList();
 					}
 					// Only text nodes are kept, so an empty element adds no value and the later
