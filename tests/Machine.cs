@@ -59,7 +59,12 @@ namespace Tests
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 			loaded.WaitOne();
-			if (waitForControls) Machine.waitFor(() => find<ListBox>("browsers").Enabled);
+			if (waitForControls)
+			{
+				Machine.waitFor(() => find<ListBox>("browsers").Enabled);
+				// lets enableControls finish filling the first browser's titles on the form's thread
+				ui(() => { });
+			}
 		}
 
 		public void waitForExit()
